@@ -1,6 +1,23 @@
 using System;
 using System.Collections.Generic;
 
+public interface IAMemory
+{
+	long Position { get; set; }
+	long Length { get; }
+	void Clear();
+	long WriteByte(byte b);
+	long Write(byte[] ba);
+	byte ReadByte();
+	byte[] Read(long length);
+	void Insert(byte[] ba);
+	void Insert(long len);
+	void Delete(long count);
+	void Skip(long length);
+	byte[] ToArray();
+	void Close();
+}
+
 public sealed class AMemory : IAMemory
 {
 	#region Private Fields
