@@ -280,7 +280,7 @@ public sealed class ACL
      if (ret!=0) return ret;
   }
   if (SS1.Length<SS2.Length) return -1;
-  else return 0;
+  else return (SS1.Length>SS2.Length)?1:0;
  }
  
  public static ACL SortLstC (ACL C)
@@ -349,7 +349,7 @@ public sealed class ACL
    foreach (string m in mask.Split ('#')){if(CompareMask(str,m))return true;}
   }
   
-  else if (mask.Length<=str.Length && mask.Length>1)
+  else if (mask.Length<=str.Length+1 && mask.Length>1)
   {
    
    //Last must be * (for length==1)
@@ -390,7 +390,7 @@ public sealed class ACL
   {
    txt+=SB[i].ToString();
    count++;
-   if (count==3) {txt+=" ";count=0;}
+   if (count==3 && i>0 && char.IsDigit(SB[i-1])) {txt+=" ";count=0;}
   }
   
   SB=new StringBuilder(txt);txt=null;
