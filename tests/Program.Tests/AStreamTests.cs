@@ -51,4 +51,16 @@ public class AStreamTests
         Assert.Equal( 0, As.Length );
         Assert.Equal( 0, As.Position );
     }
+
+    [Fact]
+    public void AMemoryWriteReturnsTheNewPosition( )
+    {
+        AMemory Am = new AMemory( new byte[] { 1, 2, 3, 4 } );
+        Am.Position = 1;
+        Assert.Equal( 3, Am.Write( new byte[] { 9, 9 } ) );
+        Assert.Equal( 3, Am.Position );
+        Assert.Equal( 5, Am.Write( new byte[] { 8, 8 } ) );
+        Assert.Equal( 6, Am.WriteByte( 7 ) );
+        Assert.Equal( new byte[] { 1, 9, 9, 8, 8, 7 }, Am.ToArray( ) );
+    }
 }

@@ -954,14 +954,16 @@ public sealed class RCCL : IDisposable
 				ckbTheme.GetAllLst_l (posAssociate.p, result, posAssociate.n as List<byte>);
 				foreach (ACL a in result.LstC) { // maskAssociate
 					A_Content = new ACL { b = a.b };
-					foreach (List<uint> GroupId in a.l as List<List<uint>>) {
-						A_Content.C = _SearchByGroupId (GroupId, ckbContent);
+					if (a.l != null) {
+						foreach (List<uint> GroupId in a.l as List<List<uint>>) {
+							A_Content.C = _SearchByGroupId (GroupId, ckbContent);
+						}
 					}
 					CRet.C = A_Content;
 				}
 			} else { // no_mask
 				long posAssociate = _GetPosByAssociate (0, alt_word.b, ckbTheme);
-				if (posAssociate == -1) { // alt_word miss -> No_Mask
+				if (posAssociate == -1 || ckbTheme.Read_l (posAssociate) == null) { // alt_word miss -> No_Mask
 					continue;
 				}
 				A_Content = new ACL { b = alt_word.b };
@@ -1235,7 +1237,7 @@ public sealed class RCCL : IDisposable
 							return null;
 						}
 					}
-					LstByte.AddRange (associate);
+					LstByte.AddRange (b);
 					return new ACL {
 						n = LstByte,
 						l = ckb.Read_l (C.p),
@@ -1269,14 +1271,14 @@ public sealed class RCCL : IDisposable
 				if (ca.b.Length == associate.Length) {
 					for (int i = 0; i < ca.b.Length; i++) {
 						if (associate [i] != ca.b [i]) {
-							return C;
+							return new ACL ();
 						}
 					}
 					return ca;
 				} else if (ca.b.Length < associate.Length) {
 					for (int i = 0; i < ca.b.Length; i++) {
 						if (associate [i] != ca.b [i]) {
-							return C;
+							return new ACL ();
 						}
 					}
 					byte[] tmp = new byte[associate.Length - ca.b.Length];
@@ -1287,7 +1289,7 @@ public sealed class RCCL : IDisposable
 				}
 			}
 		}
-		return C;
+		return new ACL ();
 	}
 
 	private static ACL _GetByMaskAssociate (ACL C, byte[] associate, List<byte> LstByte)
@@ -1304,7 +1306,7 @@ public sealed class RCCL : IDisposable
 							return null;
 						}
 					}
-					LstByte.AddRange (associate);
+					LstByte.AddRange (ca.b);
 					ca.n = LstByte;
 					return ca;
 				} else if (ca.b.Length < associate.Length) {

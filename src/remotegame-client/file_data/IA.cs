@@ -180,7 +180,7 @@ public sealed class AMemory : IAMemory
 
 				if (indx == ba.Length)
 				{
-					return _Position++;
+					return ++_Position;
 				}
 
 				_Position++;
