@@ -963,11 +963,12 @@ public sealed class RCCL : IDisposable
 				}
 			} else { // no_mask
 				long posAssociate = _GetPosByAssociate (0, alt_word.b, ckbTheme);
-				if (posAssociate == -1 || ckbTheme.Read_l (posAssociate) == null) { // alt_word miss -> No_Mask
+				object l = posAssociate == -1 ? null : ckbTheme.Read_l (posAssociate);
+				if (l == null) { // alt_word miss -> No_Mask
 					continue;
 				}
 				A_Content = new ACL { b = alt_word.b };
-				foreach (List<uint> GroupId in ckbTheme.Read_l (posAssociate) as List<List<uint>>) {
+				foreach (List<uint> GroupId in l as List<List<uint>>) {
 					A_Content.C = _SearchByGroupId (GroupId, ckbContent);
 				}
 				CRet.C = A_Content;
