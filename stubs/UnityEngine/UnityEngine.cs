@@ -127,13 +127,12 @@ namespace UnityEngine
 
     public class Sprite
     {
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
 
         public static Sprite Create( Texture2D texture, Rect rect, Vector2 pivot )
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot };
+            return new Sprite { rect = rect, pivot = pivot };
         }
     }
 
