@@ -24,7 +24,7 @@ public class GO : MonoBehaviour
         else
         {
             GOrepStart.transform.position = 
-                new Vector3( 0.0f, -1.0f, Init.cameraGO.transform.position.z + 7.0f );
+                new Vector3( 0.0f, 0.5f, Init.cameraGO.transform.position.z + 7.0f );
         }
     }
     public static void OFFrepStart(  )

@@ -2511,7 +2511,7 @@ public sealed class CKBL : IDisposable {
             int countChild = 0;
             if ((state & 1) == 1){//已有子数量
                 countChild = As.GetByte() + 1;
-                if (countChild > 256){
+                if (countChild > 255){
                     throw new Exception("E69");
                 }
                 long posChild = As.Position;
@@ -2536,7 +2536,7 @@ public sealed class CKBL : IDisposable {
             int CountChild = 0;
             if ((state & 64) == 64) {
                 CountChild = As.GetByte() + 1;
-                if (CountChild > 256) {
+                if (CountChild > 255) {
                     throw new Exception("Eeb");
                 }
                 long posChild = As.Position;
@@ -2561,7 +2561,7 @@ public sealed class CKBL : IDisposable {
             int CountChild = 0;
             if ((state & 64) == 64) {
                 CountChild = As.GetByte() + 1;
-                if (CountChild > 256) {
+                if (CountChild > 255) {
                     throw new Exception("E6b");
                 }
                 long posChild = As.Position;

@@ -61,6 +61,8 @@ public class AStreamTests
         Assert.Equal( 3, Am.Position );
         Assert.Equal( 5, Am.Write( new byte[] { 8, 8 } ) );
         Assert.Equal( 6, Am.WriteByte( 7 ) );
+        Am.Position = 2;
+        Assert.Equal( 2, Am.Write( new byte[0] ) );
         Assert.Equal( new byte[] { 1, 9, 9, 8, 8, 7 }, Am.ToArray( ) );
     }
 }

@@ -164,6 +164,11 @@ public class CKBLTests
         C.LstC[1].C = new ACL { b = Bytes( 2, 4 ), C = new ACL { b = Bytes( 1, 6 ) } };
         C.C = new ACL { b = Bytes( 1, 7 ) };
         Assert.Equal( C.ToText( ), ckb.ToAC( ).ToText( ) );
+
+        ACL full = new ACL { b = Bytes( 1 ), LstC = Enumerable.Range( 0, mode == 255 ? 255 : 256 ).Select( i => new ACL { b = Bytes( 1 ) } ).ToList( ) };
+        CKBL ckbFull = new CKBL( full, mode );
+        Assert.ThrowsAny<System.Exception>( ( ) => ckbFull.Add( new ACL { b = Bytes( 1 ) }, 0 ) );
+        Assert.Equal( new CKBL( full, mode ).ToCKB( ), ckbFull.ToCKB( ) );
     }
 
     [Theory]

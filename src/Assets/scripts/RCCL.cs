@@ -327,10 +327,12 @@ public sealed class RCCL : IDisposable
 		long pos_theme = ckbRCC.GetPosByTextType (0, old_theme, "T");
 		if (pos_theme != -1) {
 			byte[] byte_theme = ckbRCC.Read_b (pos_theme);
+			string note_theme = ckbRCC.Read_n (pos_theme);
 			ckbRCC.Delete (0, pos_theme);
 			ckbRCC.Add (new ACL {
 				text = new_theme,
 				t = "T",
+				n = note_theme,
 				b = byte_theme
 			}, 0);
 		}

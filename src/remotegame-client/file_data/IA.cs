@@ -172,6 +172,8 @@ public sealed class AMemory : IAMemory
 		}
 		else if (this._Position < this.LstByte.Count)
 		{
+			if (ba.Length == 0) return _Position;
+
 			int indx = 0;
 
 			while (_Position < this.LstByte.Count)

@@ -354,7 +354,7 @@ public sealed class ACL
    
    //Last must be * (for length==1)
    if ( (mask.Length>1) && (mask.Substring (0,1)=="*"))
-    return str.Contains(mask.Remove (0,1));
+    return str.EndsWith(mask.Remove (0,1),StringComparison.CurrentCultureIgnoreCase);
    if (String.Compare (mask,(mask.Length-1),"*",0,1,StringComparison.Ordinal)==0)
    {
     string mask1=mask.Remove (mask.Length-1);
