@@ -1456,7 +1456,7 @@ public sealed class CKBL : IDisposable {
             }
             byte[] t2 = null;
             byte state = 0;
-            As.WriteByte((byte)state); //插入一个字节的状态，后面补全
+            As.WriteByte(state); //插入一个字节的状态，后面补全
             As.WriteByte((byte)C.LstC.Count); //子数量
             if (C.text != null){
                 t2 = System.Text.Encoding.UTF8.GetBytes(C.text);
@@ -1544,7 +1544,7 @@ public sealed class CKBL : IDisposable {
                     throw new Exception("E23");
                 }
             }
-            As.SetByte((byte)state, pos); //补全状态字节
+            As.SetByte(state, pos); //补全状态字节
             foreach (ACL cD in C.LstC){
                 Write(cD);
             }
@@ -1556,7 +1556,7 @@ public sealed class CKBL : IDisposable {
             }
             byte[] t2 = null;
             byte state = 0;
-            As.WriteByte((byte)state); //插入一个字节的状态，后面补全
+            As.WriteByte(state); //插入一个字节的状态，后面补全
             if (C.LstC.Count > 0){//存子数量-1
                 As.WriteByte((byte)(C.LstC.Count - 1));
                 state |= 1;//当前节点有子节点
@@ -1637,7 +1637,7 @@ public sealed class CKBL : IDisposable {
                     throw new Exception("E30");
                 }
             }
-            As.SetByte((byte)state, pos); //补全状态字节
+            As.SetByte(state, pos); //补全状态字节
             foreach (ACL cD in C.LstC){
                 Write(cD); //递归写入子节点
             }
@@ -1648,7 +1648,7 @@ public sealed class CKBL : IDisposable {
             }
             byte[] t2 = null;
             byte state = 0;
-            As.WriteByte((byte)state); //插入一个字节的状态，后面补全
+            As.WriteByte(state); //插入一个字节的状态，后面补全
             if (C.LstC.Count < 256){
                 As.WriteByte((byte)C.LstC.Count); //子数量
                 state |= 1; //00000001
@@ -1749,7 +1749,7 @@ public sealed class CKBL : IDisposable {
                     throw new Exception("E34");
                 }
             }
-            As.SetByte((byte)state, pos); //补全状态字节
+            As.SetByte(state, pos); //补全状态字节
             foreach (ACL cD in C.LstC){
                 Write(cD);
             }
@@ -1765,7 +1765,7 @@ public sealed class CKBL : IDisposable {
                 throw new Exception("Ee9");
             }
             byte state = 0;
-            As.WriteByte((byte)state); //插入一个字节的状态，后面补全
+            As.WriteByte(state); //插入一个字节的状态，后面补全
             if (C.LstC.Count > 0){ //存子数量-1
                 state |= 64;
                 As.WriteByte((byte)(C.LstC.Count - 1));
@@ -1784,7 +1784,7 @@ public sealed class CKBL : IDisposable {
                 state |= (byte)((C.b.Length - 1) & 31);
                 As.Write(C.b);
             }
-            As.SetByte((byte)state, pos); //补全状态字节
+            As.SetByte(state, pos); //补全状态字节
             foreach (ACL cD in C.LstC){
                 Write(cD);
             }
@@ -1800,7 +1800,7 @@ public sealed class CKBL : IDisposable {
                 throw new Exception("E3c");
             }
             byte state = 0;
-            As.WriteByte((byte)state); //插入一个字节的状态，后面补全
+            As.WriteByte(state); //插入一个字节的状态，后面补全
             if (C.LstC.Count > 0) {//存子数量-1
                 As.WriteByte((byte)(C.LstC.Count - 1));
                 state |= 64;
@@ -1811,7 +1811,7 @@ public sealed class CKBL : IDisposable {
             }
             state |= (byte)((C.b.Length - 1) & 63);
             As.Write(C.b);
-            As.SetByte((byte)state, pos); //补全状态字节
+            As.SetByte(state, pos); //补全状态字节
             foreach (ACL cD in C.LstC){
                 Write(cD);
             }
@@ -2005,7 +2005,7 @@ public sealed class CKBL : IDisposable {
             }
             if ((state & 224) == 32){//state == 00100000
                 if (l is List<float> && (l as List<float>).Count == 1){
-                    As.WriteFloat((float)((l as List<float>)[0]));
+                    As.WriteFloat((l as List<float>)[0]);
                 }
                 else{
                     throw new Exception("E50");
@@ -2013,8 +2013,8 @@ public sealed class CKBL : IDisposable {
             }
             else if ((state & 224) == 64){//state == 01000000
                 if (l is List<float> && (l as List<float>).Count == 2){
-                    As.WriteFloat((float)((l as List<float>)[0]));
-                    As.WriteFloat((float)((l as List<float>)[1]));
+                    As.WriteFloat((l as List<float>)[0]);
+                    As.WriteFloat((l as List<float>)[1]);
                 }
                 else{
                     throw new Exception("E51");
@@ -2022,9 +2022,9 @@ public sealed class CKBL : IDisposable {
             }
             else if ((state & 224) == 96){//state == 01100000
                 if (l is List<float> && (l as List<float>).Count == 3){
-                    As.WriteFloat((float)((l as List<float>)[0]));
-                    As.WriteFloat((float)((l as List<float>)[1]));
-                    As.WriteFloat((float)((l as List<float>)[2]));
+                    As.WriteFloat((l as List<float>)[0]);
+                    As.WriteFloat((l as List<float>)[1]);
+                    As.WriteFloat((l as List<float>)[2]);
                 }
                 else{
                     throw new Exception("E52");
@@ -2032,10 +2032,10 @@ public sealed class CKBL : IDisposable {
             }
             else if ((state & 224) == 128){//state == 10000000
                 if (l is List<float> && (l as List<float>).Count == 4){
-                    As.WriteFloat((float)((l as List<float>)[0]));
-                    As.WriteFloat((float)((l as List<float>)[1]));
-                    As.WriteFloat((float)((l as List<float>)[2]));
-                    As.WriteFloat((float)((l as List<float>)[3]));
+                    As.WriteFloat((l as List<float>)[0]);
+                    As.WriteFloat((l as List<float>)[1]);
+                    As.WriteFloat((l as List<float>)[2]);
+                    As.WriteFloat((l as List<float>)[3]);
                 }
                 else{
                     throw new Exception("E53");
@@ -2043,11 +2043,11 @@ public sealed class CKBL : IDisposable {
             }
             else if ((state & 224) == 160){//state == 10100000
                 if (l is List<float> && (l as List<float>).Count == 5){
-                    As.WriteFloat((float)((l as List<float>)[0]));
-                    As.WriteFloat((float)((l as List<float>)[1]));
-                    As.WriteFloat((float)((l as List<float>)[2]));
-                    As.WriteFloat((float)((l as List<float>)[3]));
-                    As.WriteFloat((float)((l as List<float>)[4]));
+                    As.WriteFloat((l as List<float>)[0]);
+                    As.WriteFloat((l as List<float>)[1]);
+                    As.WriteFloat((l as List<float>)[2]);
+                    As.WriteFloat((l as List<float>)[3]);
+                    As.WriteFloat((l as List<float>)[4]);
                 }
                 else{
                     throw new Exception("E54");
@@ -2055,12 +2055,12 @@ public sealed class CKBL : IDisposable {
             }
             else if ((state & 224) == 192){//state == 11000000
                 if (l is List<float> && (l as List<float>).Count == 6){
-                    As.WriteFloat((float)((l as List<float>)[0]));
-                    As.WriteFloat((float)((l as List<float>)[1]));
-                    As.WriteFloat((float)((l as List<float>)[2]));
-                    As.WriteFloat((float)((l as List<float>)[3]));
-                    As.WriteFloat((float)((l as List<float>)[4]));
-                    As.WriteFloat((float)((l as List<float>)[5]));
+                    As.WriteFloat((l as List<float>)[0]);
+                    As.WriteFloat((l as List<float>)[1]);
+                    As.WriteFloat((l as List<float>)[2]);
+                    As.WriteFloat((l as List<float>)[3]);
+                    As.WriteFloat((l as List<float>)[4]);
+                    As.WriteFloat((l as List<float>)[5]);
                 }
                 else{
                     throw new Exception("E55");
@@ -2172,7 +2172,7 @@ public sealed class CKBL : IDisposable {
             long lengthPos = As.Position;
             long newLength = b.Length;
             if ((state & 192) == 64){//原长度域1字节
-                oldLength = (int)As.ReadByte();//读原数据长
+                oldLength = As.ReadByte();//读原数据长
                 As.Delete(oldLength);
                 As.Insert(b);
                 if (newLength < 256){
@@ -2199,7 +2199,7 @@ public sealed class CKBL : IDisposable {
                 }
             }
             else if ((state & 192) == 128){//原长度域2字节
-                oldLength = (int)As.ReadUInt16();
+                oldLength = As.ReadUInt16();
                 As.Delete(oldLength);
                 As.Insert(b);
                 if (newLength < 256){
@@ -2254,7 +2254,7 @@ public sealed class CKBL : IDisposable {
             else{
                 throw new Exception("E5f");
             }
-            As.SetByte((byte)state, pos); //补全状态字节
+            As.SetByte(state, pos); //补全状态字节
         }
         else if (mode == 254){
             byte state = As.ReadByte();
@@ -2283,7 +2283,7 @@ public sealed class CKBL : IDisposable {
             long lengthPos = As.Position;
             long newLength = b.Length;
             if ((state & 192) == 64){//原长度域1字节
-                oldLength = (int)As.ReadByte();//读原数据长
+                oldLength = As.ReadByte();//读原数据长
                 As.Delete(oldLength);
                 As.Insert(b);
                 if (newLength < 256){
@@ -2310,7 +2310,7 @@ public sealed class CKBL : IDisposable {
                 }
             }
             else if ((state & 192) == 128){//原长度域2字节
-                oldLength = (int)As.ReadUInt16();
+                oldLength = As.ReadUInt16();
                 As.Delete(oldLength);
                 As.Insert(b);
                 if (newLength < 256){
@@ -2365,7 +2365,7 @@ public sealed class CKBL : IDisposable {
             else{
                 throw new Exception("E61");
             }
-            As.SetByte((byte)state, pos); //补全状态字节
+            As.SetByte(state, pos); //补全状态字节
         }
         else if (mode == 194) {//b长度1-8192
             if (b.Length > 8192 || b.Length == 0){
@@ -2602,7 +2602,7 @@ public sealed class CKBL : IDisposable {
             As.Position = posDel;
             As.Delete(length);
             state--;
-            As.SetByte((byte)state, (pParent + 1)); //写入新的子数量
+            As.SetByte(state, (pParent + 1)); //写入新的子数量
             return length;
         }
         else if (mode == 254){

@@ -31,7 +31,7 @@ public sealed class RCCL : IDisposable
 		+ ","
 		+ Convert.ToString (modeRepository, 16);
 		attr.l = "000001";
-		attr.b = new CKBL (new ACL{ b = new byte[1] { (byte)0 } }, modeCrypt).ToCKB ();
+		attr.b = new CKBL (new ACL{ b = new byte[1] { 0 } }, modeCrypt).ToCKB ();
 		ckbRCC = new CKBL (attr, modeRepository);
 	}
 
@@ -309,7 +309,7 @@ public sealed class RCCL : IDisposable
 			LstAttr.text = theme;
 			LstAttr.t = "T";
 			LstAttr.n = note;
-			LstAttr.b = new CKBL (new ACL{ b = new byte[1] { (byte)0 } }, modeAssociate).ToCKB ();
+			LstAttr.b = new CKBL (new ACL{ b = new byte[1] { 0 } }, modeAssociate).ToCKB ();
 			ckbRCC.Add (LstAttr, 0);
 		}
 	}

@@ -39,7 +39,7 @@ public sealed class AMemory : IAMemory
 		}
 		else
 		{
-			this.LstByte = new List<byte>((IEnumerable<byte>)ba);
+			this.LstByte = new List<byte>(ba);
 		}
 	}
 
@@ -51,7 +51,7 @@ public sealed class AMemory : IAMemory
 		}
 		else
 		{
-			this.LstByte = new List<byte>((IEnumerable<byte>)ba);
+			this.LstByte = new List<byte>(ba);
 		}
 
 		if (this.LstByte.Count > 0)
@@ -96,7 +96,7 @@ public sealed class AMemory : IAMemory
 	{
 		get
 		{
-			return (long)this._LstByte.Count;
+			return this._LstByte.Count;
 		}
 	}
 
@@ -162,12 +162,12 @@ public sealed class AMemory : IAMemory
 	{
 		if (this.LstByte.Count == 0)
 		{
-			this.LstByte.AddRange((IEnumerable<byte>)ba);
+			this.LstByte.AddRange(ba);
 			_Position = this.LstByte.Count;
 		}
 		else if (this._Position == this.LstByte.Count)
 		{
-			this.LstByte.AddRange((IEnumerable<byte>)ba);
+			this.LstByte.AddRange(ba);
 			_Position = this.LstByte.Count;
 		}
 		else if (this._Position < this.LstByte.Count)
@@ -256,7 +256,7 @@ public sealed class AMemory : IAMemory
 	{
 		if (_Position > Length) throw (new Exception("E7a"));
 
-		LstByte.InsertRange((int)_Position, (IEnumerable<byte>)ba);
+		LstByte.InsertRange((int)_Position, ba);
 	}
 
 	/// <summary>
@@ -266,7 +266,7 @@ public sealed class AMemory : IAMemory
 	{
 		if (_Position > Length) throw (new Exception("E7b"));
 
-		this.LstByte.InsertRange((int)this._Position, (IEnumerable<byte>)new byte[len]);
+		this.LstByte.InsertRange((int)this._Position, new byte[len]);
 	}
 
 	/// <summary>
