@@ -147,8 +147,7 @@ public class GO : MonoBehaviour
         if( rccSMBL == null )
             rccSMBL = new RCCL( Res.rccSMBL );
 
-        RCCL rccl = rccSMBL;
-        foreach( ACL C1 in rccl.SearchGroupContent(
+        foreach( ACL C1 in rccSMBL.SearchGroupContent(
                     new ACL { text = "SMBL", n = "ACL", C = new ACL { b = ACL.ToBA( smbl ) } } ).LstC )
         {
             foreach( ACL C2 in C1.LstC )

@@ -224,7 +224,6 @@ public sealed class ACL
 #region Static procedure
  public static void ToText (ACL C,ref string txt,string space)  // For tooltip !
  {
-  int i=0;
   string txt1="C:";
    
   if (C.t!=null) txt1+=" t:"+C.t;
@@ -413,8 +412,7 @@ public sealed class ACL
  public static string ToStr (byte[] ba)
  {
   if (ba==null || ba.Length==0) return null;
-  string str = Encoding.UTF8.GetString ( ba );
-  return str;
+  return Encoding.UTF8.GetString ( ba );
  }
  
  public static ACL BAtoText (ACL C)
