@@ -79,15 +79,14 @@ public sealed class CKBL : IDisposable {
         if (ba == null){
             return null;
         }
-        CKBL clkb = new CKBL(ba);
-        return clkb.Read(0);
+        CKBL ckb = new CKBL(ba);
+        return ckb.Read(0);
     }
     //读取数组指定位置的一个ACL对象，包含它的子
     public ACL Read(long pos){
         As.Position = pos; //移动位置
-        ACL Childs = new ACL();
-        Childs.p = pos;
-        ACL C = Childs;
+        ACL C = new ACL();
+        C.p = pos;
         if (mode == 255){
             byte state = As.ReadByte();
             byte CountChild = As.ReadByte(); //子数量
@@ -214,13 +213,13 @@ public sealed class CKBL : IDisposable {
             if ((state & 128) == 128) {//存储l的Id
                 C.l = As.ReadId();
             }
-            int t = state & 31;
+            int sizeB = state & 31;
             if ((state & 32) == 32){//说明内容数组长度大于32
-                t |= (As.ReadByte() << 5);
+                sizeB |= (As.ReadByte() << 5);
             }
-            t += 1;
+            sizeB += 1;
             //主要数据[节点ID所在]
-            C.b = As.Read(t);
+            C.b = As.Read(sizeB);
             for (int i = 0; i < CountChild; i++){//子节点
                 C.C = Read(As.Position);//读子AST，As.Position已在下一个子节点处
             }
@@ -235,10 +234,10 @@ public sealed class CKBL : IDisposable {
             if ((state & 128) == 128) {//存储l的Id组
                 C.l = As.ReadLstGroupId();
             }
-            int t2 = state & 63; //移除state的64,128
-            t2 += 1;//变为1-64
+            int sizeB = state & 63; //移除state的64,128
+            sizeB += 1;//变为1-64
             //主要数据[节点ID所在]
-            C.b = As.Read(t2);
+            C.b = As.Read(sizeB);
             for (int i = 0; i < CountChild; i++){//子节点
                 C.C = Read(As.Position);//读子AST，As.Position已在下一个子节点处
             }
@@ -246,7 +245,7 @@ public sealed class CKBL : IDisposable {
         else{
             throw new Exception("E8");
         }
-        return Childs;
+        return C;
     }
     //读取数组指定位置的一个ACL的属性，不处理子级
     public ACL ReadAttr(long pos){
@@ -367,12 +366,12 @@ public sealed class CKBL : IDisposable {
             if ((state & 128) == 128){
                 C.l = As.ReadId();
             }
-            int t = state & 31;
+            int sizeB = state & 31;
             if ((state & 32) == 32){//说明内容数组长度大于32
-                t |= (As.ReadByte() << 5);
+                sizeB |= (As.ReadByte() << 5);
             }
-            t += 1;
-            C.b = As.Read(t);
+            sizeB += 1;
+            C.b = As.Read(sizeB);
         }
         else if (mode == 10){
             byte state = As.ReadByte();
@@ -382,9 +381,9 @@ public sealed class CKBL : IDisposable {
             if ((state & 128) == 128) {
                 C.l = As.ReadLstGroupId();
             }
-            int t2 = state & 63; //移除state的64,128
-            t2 += 1;
-            C.b = As.Read(t2);
+            int sizeB = state & 63; //移除state的64,128
+            sizeB += 1;
+            C.b = As.Read(sizeB);
         }
         else{
             throw new Exception("E9");
@@ -471,12 +470,12 @@ public sealed class CKBL : IDisposable {
             if ((state & 128) == 128) {//l的Id
                 C.l = As.ReadId();
             }
-            int t = state & 31;
+            int sizeB = state & 31;
             if ((state & 32) == 32){//说明内容数组长度大于32
-                t |= (As.ReadByte() << 5);
+                sizeB |= (As.ReadByte() << 5);
             }
-            t += 1;
-            As.Skip(t);
+            sizeB += 1;
+            As.Skip(sizeB);
         }
         else if (mode == 10) {
             byte state = As.ReadByte();
@@ -921,13 +920,13 @@ public sealed class CKBL : IDisposable {
             if ((state & 128) == 128) {//l的Id
                 As.SkipId();
             }
-            int t2 = state & 31;
+            int sizeB = state & 31;
             if ((state & 32) == 32) {//说明内容数组长度大于32
-                t2 |= (As.ReadByte() << 5);
+                sizeB |= (As.ReadByte() << 5);
             }
-            t2 += 1;//变为1-8192
+            sizeB += 1;//变为1-8192
             //主要数据[节点ID所在]
-            return As.Read(t2);
+            return As.Read(sizeB);
         }
         else if (mode == 10) {
             byte state = As.ReadByte();
@@ -937,10 +936,10 @@ public sealed class CKBL : IDisposable {
             if ((state & 128) == 128) {//l的Id组
                 As.SkipLstGroupId();
             }
-            int t2 = state & 63; //移除state的64,128
-            t2 += 1;//变为1-64
+            int sizeB = state & 63; //移除state的64,128
+            sizeB += 1;//变为1-64
             //主要数据[节点ID所在]
-            return As.Read(t2);
+            return As.Read(sizeB);
         }
         else {
             throw new Exception("E15");
@@ -1138,13 +1137,13 @@ public sealed class CKBL : IDisposable {
             if ((state & 128) == 128) {//l的Id
                 As.SkipId();
             }
-            int t2 = state & 31;
+            int sizeB = state & 31;
             if ((state & 32) == 32) {//说明内容数组长度大于32
-                t2 |= (As.ReadByte() << 5);
+                sizeB |= (As.ReadByte() << 5);
             }
-            t2 += 1;//变为1-8192
+            sizeB += 1;//变为1-8192
             //主要数据[节点ID所在]
-            return new CKBL(As.Read(t2));
+            return new CKBL(As.Read(sizeB));
         }
         else if (mode == 10) {
             byte state = As.ReadByte();
@@ -1154,10 +1153,10 @@ public sealed class CKBL : IDisposable {
             if ((state & 128) == 128) {//l的Id组
                 As.SkipLstGroupId();
             }
-            int t2 = state & 63; //移除state的64,128
-            t2 += 1;//变为1-64
+            int sizeB = state & 63; //移除state的64,128
+            sizeB += 1;//变为1-64
             //主要数据[节点ID所在]
-            return new CKBL(As.Read(t2));
+            return new CKBL(As.Read(sizeB));
         }
         else {
             throw new Exception("E19");
@@ -1282,12 +1281,12 @@ public sealed class CKBL : IDisposable {
             if ((state & 128) == 128) {//l的Id
                 As.SkipId();
             }
-            int t2 = state & 31;
+            int sizeB = state & 31;
             if ((state & 32) == 32) {//说明内容数组长度大于32
-                t2 |= (As.ReadByte() << 5);
+                sizeB |= (As.ReadByte() << 5);
             }
-            t2 += 1;//变为1-8192
-            As.Skip(t2);
+            sizeB += 1;//变为1-8192
+            As.Skip(sizeB);
         }
         else if (mode == 10) {
             byte state = As.ReadByte();
@@ -1454,91 +1453,91 @@ public sealed class CKBL : IDisposable {
             if (C.LstC.Count > 255){
                 throw new Exception("E1d");
             }
-            byte[] t2 = null;
+            byte[] ba = null;
             byte state = 0;
             As.WriteByte(state); //插入一个字节的状态，后面补全
             As.WriteByte((byte)C.LstC.Count); //子数量
             if (C.text != null){
-                t2 = System.Text.Encoding.UTF8.GetBytes(C.text);
-                if (t2.Length < 256){
+                ba = System.Text.Encoding.UTF8.GetBytes(C.text);
+                if (ba.Length < 256){
                     state |= 1;
-                    As.WriteByte((byte)t2.Length);
-                    As.Write(t2);
+                    As.WriteByte((byte)ba.Length);
+                    As.Write(ba);
                 }
-                else if (t2.Length < 65536){
+                else if (ba.Length < 65536){
                     state |= 2;
-                    As.WriteUInt16((ushort)t2.Length);
-                    As.Write(t2);
+                    As.WriteUInt16((ushort)ba.Length);
+                    As.Write(ba);
                 }
-                else if (t2.LongLength < 4294967296){
+                else if (ba.LongLength < 4294967296){
                     state |= 3;
-                    As.WriteUInt32((uint)t2.Length);
-                    As.Write(t2);
+                    As.WriteUInt32((uint)ba.Length);
+                    As.Write(ba);
                 }
                 else{
                     throw new Exception("E1e");
                 }
             }
             if (C.t != null){
-                t2 = System.Text.Encoding.UTF8.GetBytes(C.t);
-                if (t2.Length < 256){
+                ba = System.Text.Encoding.UTF8.GetBytes(C.t);
+                if (ba.Length < 256){
                     state |= 4; //00000100 t
-                    As.WriteByte((byte)t2.Length);
-                    As.Write(t2);
+                    As.WriteByte((byte)ba.Length);
+                    As.Write(ba);
                 }
                 else{
                     throw new Exception("E1f");
                 }
             }
             if (C.n != null) {
-                t2 = System.Text.Encoding.UTF8.GetBytes(C.n as string);
-                if (t2.Length < 256){
+                ba = System.Text.Encoding.UTF8.GetBytes(C.n as string);
+                if (ba.Length < 256){
                     state |= 8; //00001000 n
-                    As.WriteByte((byte)t2.Length);
-                    As.Write(t2);
+                    As.WriteByte((byte)ba.Length);
+                    As.Write(ba);
                 }
                 else{
                     throw new Exception("E20");
                 }
             }
             if (C.k != null) {
-                t2 = System.Text.Encoding.UTF8.GetBytes(C.k as string);
-                if (t2.Length < 256){
+                ba = System.Text.Encoding.UTF8.GetBytes(C.k as string);
+                if (ba.Length < 256){
                     state |= 16; //00010000 k
-                    As.WriteByte((byte)t2.Length);
-                    As.Write(t2);
+                    As.WriteByte((byte)ba.Length);
+                    As.Write(ba);
                 }
                 else{
                     throw new Exception("E21");
                 }
             }
             if (C.l != null) {
-                t2 = System.Text.Encoding.UTF8.GetBytes(C.l as string);
-                if (t2.Length < 256) {
+                ba = System.Text.Encoding.UTF8.GetBytes(C.l as string);
+                if (ba.Length < 256) {
                     state |= 32; //00100000 l
-                    As.WriteByte((byte)t2.Length);
-                    As.Write(t2);
+                    As.WriteByte((byte)ba.Length);
+                    As.Write(ba);
                 }
                 else {
                     throw new Exception("E22");
                 }
             }
             if (C.b != null){
-                t2 = C.b;
-                if (t2.Length < 256){
+                ba = C.b;
+                if (ba.Length < 256){
                     state |= 64;
-                    As.WriteByte((byte)t2.Length);
-                    As.Write(t2);
+                    As.WriteByte((byte)ba.Length);
+                    As.Write(ba);
                 }
-                else if (t2.Length < 65536){
+                else if (ba.Length < 65536){
                     state |= 128;
-                    As.WriteUInt16((ushort)t2.Length);
-                    As.Write(t2);
+                    As.WriteUInt16((ushort)ba.Length);
+                    As.Write(ba);
                 }
-                else if (t2.LongLength < 4294967296){
+                else if (ba.LongLength < 4294967296){
                     state |= 192; //11000000
-                    As.WriteUInt32((uint)t2.Length);
-                    As.Write(t2);
+                    As.WriteUInt32((uint)ba.Length);
+                    As.Write(ba);
                 }
                 else{
                     throw new Exception("E23");
@@ -1554,7 +1553,7 @@ public sealed class CKBL : IDisposable {
             if (C.LstC.Count > 256){
                 throw new Exception("E24");
             }
-            byte[] t2 = null;
+            byte[] ba = null;
             byte state = 0;
             As.WriteByte(state); //插入一个字节的状态，后面补全
             if (C.LstC.Count > 0){//存子数量-1
@@ -1562,76 +1561,76 @@ public sealed class CKBL : IDisposable {
                 state |= 1;//当前节点有子节点
             }
             if (C.text != null){
-                t2 = System.Text.Encoding.UTF8.GetBytes(C.text);
-                if (t2.Length < 256){
+                ba = System.Text.Encoding.UTF8.GetBytes(C.text);
+                if (ba.Length < 256){
                     state |= 2;
-                    As.WriteByte((byte)t2.Length);
-                    As.Write(t2);
+                    As.WriteByte((byte)ba.Length);
+                    As.Write(ba);
                 }
                 else{
                     throw new Exception("E25");
                 }
             }
             if (C.t != null){
-                t2 = System.Text.Encoding.UTF8.GetBytes(C.t);
-                if (t2.Length < 256){
+                ba = System.Text.Encoding.UTF8.GetBytes(C.t);
+                if (ba.Length < 256){
                     state |= 4; //00000100 t
-                    As.WriteByte((byte)t2.Length);
-                    As.Write(t2);
+                    As.WriteByte((byte)ba.Length);
+                    As.Write(ba);
                 }
                 else{
                     throw new Exception("E2c");
                 }
             }
             if (C.n != null) {
-                t2 = System.Text.Encoding.UTF8.GetBytes(C.n as string);
-                if (t2.Length < 256){
+                ba = System.Text.Encoding.UTF8.GetBytes(C.n as string);
+                if (ba.Length < 256){
                     state |= 8; //00001000 n
-                    As.WriteByte((byte)t2.Length);
-                    As.Write(t2);
+                    As.WriteByte((byte)ba.Length);
+                    As.Write(ba);
                 }
                 else{
                     throw new Exception("E2d");
                 }
             }
             if (C.k != null) {
-                t2 = System.Text.Encoding.UTF8.GetBytes(C.k as string);
-                if (t2.Length < 256){
+                ba = System.Text.Encoding.UTF8.GetBytes(C.k as string);
+                if (ba.Length < 256){
                     state |= 16; //00010000 k
-                    As.WriteByte((byte)t2.Length);
-                    As.Write(t2);
+                    As.WriteByte((byte)ba.Length);
+                    As.Write(ba);
                 }
                 else{
                     throw new Exception("E2e");
                 }
             }
             if (C.l != null) {
-                t2 = System.Text.Encoding.UTF8.GetBytes(C.l as string);
-                if (t2.Length < 256) {
+                ba = System.Text.Encoding.UTF8.GetBytes(C.l as string);
+                if (ba.Length < 256) {
                     state |= 32; //00100000 l
-                    As.WriteByte((byte)t2.Length);
-                    As.Write(t2);
+                    As.WriteByte((byte)ba.Length);
+                    As.Write(ba);
                 }
                 else {
                     throw new Exception("E2f");
                 }
             }
             if (C.b != null){//节点b数据
-                t2 = C.b;
-                if (t2.Length < 256){
+                ba = C.b;
+                if (ba.Length < 256){
                     state |= 64;
-                    As.WriteByte((byte)t2.Length);
-                    As.Write(t2);
+                    As.WriteByte((byte)ba.Length);
+                    As.Write(ba);
                 }
-                else if (t2.Length < 65536){
+                else if (ba.Length < 65536){
                     state |= 128;
-                    As.WriteUInt16((ushort)t2.Length);
-                    As.Write(t2);
+                    As.WriteUInt16((ushort)ba.Length);
+                    As.Write(ba);
                 }
-                else if (t2.LongLength < 4294967296){
+                else if (ba.LongLength < 4294967296){
                     state |= 192; //11000000
-                    As.WriteUInt32((uint)t2.Length);
-                    As.Write(t2);
+                    As.WriteUInt32((uint)ba.Length);
+                    As.Write(ba);
                 }
                 else{
                     throw new Exception("E30");
@@ -1646,7 +1645,7 @@ public sealed class CKBL : IDisposable {
             if (C.LstC.Count > 16777215){
                 throw new Exception("E3b");
             }
-            byte[] t2 = null;
+            byte[] ba = null;
             byte state = 0;
             As.WriteByte(state); //插入一个字节的状态，后面补全
             if (C.LstC.Count < 256){
@@ -1662,22 +1661,22 @@ public sealed class CKBL : IDisposable {
                 state |= 3; //00000011
             }
             if (C.text != null) {
-                t2 = System.Text.Encoding.UTF8.GetBytes(C.text);
-                if (t2.Length < 256) {
+                ba = System.Text.Encoding.UTF8.GetBytes(C.text);
+                if (ba.Length < 256) {
                     state |= 4;
-                    As.WriteByte((byte)t2.Length);
-                    As.Write(t2);
+                    As.WriteByte((byte)ba.Length);
+                    As.Write(ba);
                 }
                 else {
                     throw new Exception("E31");
                 }
             }
             if (C.t != null) {
-                t2 = System.Text.Encoding.UTF8.GetBytes(C.t);
-                if (t2.Length < 256) {
+                ba = System.Text.Encoding.UTF8.GetBytes(C.t);
+                if (ba.Length < 256) {
                     state |= 8; //00001000 t
-                    As.WriteByte((byte)t2.Length);
-                    As.Write(t2);
+                    As.WriteByte((byte)ba.Length);
+                    As.Write(ba);
                 }
                 else {
                     throw new Exception("E32");
@@ -1685,11 +1684,11 @@ public sealed class CKBL : IDisposable {
             }
 
             if (C.n != null) {
-                t2 = System.Text.Encoding.UTF8.GetBytes(C.n as string);
-                if (t2.Length < 256) {
+                ba = System.Text.Encoding.UTF8.GetBytes(C.n as string);
+                if (ba.Length < 256) {
                     state |= 16; //00010000 n
-                    As.WriteByte((byte)t2.Length);
-                    As.Write(t2);
+                    As.WriteByte((byte)ba.Length);
+                    As.Write(ba);
                 }
                 else {
                     throw new Exception("E32");
@@ -2378,18 +2377,18 @@ public sealed class CKBL : IDisposable {
             if ((state & 128) == 128) {//l的Id
                 As.SkipId();
             }
-            int t2 = state & 31;
+            int oldLength = state & 31;
             if ((state & 32) == 32) {//说明内容数组长度大于32
-                t2 |= (As.ReadByte() << 5);
+                oldLength |= (As.ReadByte() << 5);
             }
-            t2 += 1;
+            oldLength += 1;
             //主要数据[节点ID所在]
-            if (t2 == b.Length) {//长度不变，直接覆盖
+            if (oldLength == b.Length) {//长度不变，直接覆盖
                 As.Write(b);
             }
             else if (b.Length < 33) {//新长度1-32，不需要长度高位字节
-                if (t2 < 33) {
-                    As.Delete(t2);
+                if (oldLength < 33) {
+                    As.Delete(oldLength);
                     As.Insert(b);
                     state &= 224; //11100000
                     state |= (byte)((b.Length - 1) & 31);
@@ -2397,7 +2396,7 @@ public sealed class CKBL : IDisposable {
                 }
                 else {
                     As.Position -= 1;
-                    As.Delete(t2 + 1);//连同长度高位字节一起删除
+                    As.Delete(oldLength + 1);//连同长度高位字节一起删除
                     As.Insert(b);
                     state &= 192;
                     state |= (byte)((b.Length - 1) & 31);
@@ -2405,8 +2404,8 @@ public sealed class CKBL : IDisposable {
                 }
             }
             else {//长度大于32则要占用额外1个字节
-                if (t2 < 33) {
-                    As.Delete(t2);
+                if (oldLength < 33) {
+                    As.Delete(oldLength);
                     List<byte> std = new List<byte>();
                     std.Add((byte)((b.Length - 1) >> 5));
                     std.AddRange(b);
@@ -2417,7 +2416,7 @@ public sealed class CKBL : IDisposable {
                     As.SetByte(state, pos);
                 }
                 else {
-                    As.Delete(t2);
+                    As.Delete(oldLength);
                     As.Insert(b);
                     state &= 224; //11100000
                     state |= (byte)((b.Length - 1) & 31);
@@ -2437,14 +2436,14 @@ public sealed class CKBL : IDisposable {
             if ((state & 128) == 128) {//l的Id组
                 As.SkipLstGroupId();
             }
-            int t2 = state & 63; //移除state的64,128
-            t2 += 1;
+            int oldLength = state & 63; //移除state的64,128
+            oldLength += 1;
             //主要数据[节点ID所在]
-            if (t2 == b.Length) {//长度不变，直接覆盖
+            if (oldLength == b.Length) {//长度不变，直接覆盖
                 As.Write(b);
             }
             else {
-                As.Delete(t2);
+                As.Delete(oldLength);
                 As.Insert(b);
                 state &= 192; //11000000
                 state |= (byte)((b.Length - 1) & 63);
@@ -2466,17 +2465,17 @@ public sealed class CKBL : IDisposable {
         byte[] bTemp = null;
         if (mode == 194 || mode == 10){
             C.C = new ACL() { b = new byte[1] };
-            CKBL cmA = new CKBL(new ACL() { b = new byte[1] }, mode);
-            CKBL cmb = new CKBL(C, mode);
-            cmb.As.Position = 0;
-            bTemp = cmb.As.Read(cmb.Length() - cmA.Length());
+            CKBL ckbChild = new CKBL(new ACL() { b = new byte[1] }, mode);
+            CKBL ckbC = new CKBL(C, mode);
+            ckbC.As.Position = 0;
+            bTemp = ckbC.As.Read(ckbC.Length() - ckbChild.Length());
         }
         else{
             C.C = new ACL();
-            CKBL cmC = new CKBL(new ACL(), mode);
-            CKBL cmD = new CKBL(C, mode);
-            cmD.As.Position = 0;
-            bTemp = cmD.As.Read(cmD.Length() - cmC.Length());
+            CKBL ckbChild = new CKBL(new ACL(), mode);
+            CKBL ckbC = new CKBL(C, mode);
+            ckbC.As.Position = 0;
+            bTemp = ckbC.As.Read(ckbC.Length() - ckbChild.Length());
         }
         As.Position = p; //移动位置
         As.Insert(bTemp); //插入数组
@@ -2490,20 +2489,20 @@ public sealed class CKBL : IDisposable {
         if (C == null){
             throw new Exception("E67");
         }
-        CKBL cmp = new CKBL(C, mode);
+        CKBL ckbC = new CKBL(C, mode);
         //去掉最后一个mode字节
-        cmp.As.Position = 0;
-        byte[] temp = cmp.As.Read(cmp.As.Length - 1);
+        ckbC.As.Position = 0;
+        byte[] temp = ckbC.As.Read(ckbC.As.Length - 1);
         As.Position = pParent; //指定插入点
         if (mode == 255){
-            int state = As.GetByte(pParent + 1);//子数量
-            state++;
-            if (state > 255){
+            int countChild = As.GetByte(pParent + 1);//子数量
+            countChild++;
+            if (countChild > 255){
                 throw new Exception("E68");
             }
             Skip(pParent);
             As.Insert(temp);
-            As.SetByte((byte)state, (pParent + 1)); //写入新的子数量
+            As.SetByte((byte)countChild, (pParent + 1)); //写入新的子数量
             return As.Position; //返回新插入节点的结束位置
         }
         else if (mode == 254){
@@ -2593,16 +2592,16 @@ public sealed class CKBL : IDisposable {
         }
         As.Position = pParent;
         if (mode == 255){
-            byte state = As.GetByte(pParent + 1);
-            if (state == 0){ //没有子节点
+            byte countChild = As.GetByte(pParent + 1);
+            if (countChild == 0){ //没有子节点
                 throw new Exception("E6e");
             }
             Skip(posDel);
             long length = As.Position - posDel; //得到任意AC节点长度
             As.Position = posDel;
             As.Delete(length);
-            state--;
-            As.SetByte(state, (pParent + 1)); //写入新的子数量
+            countChild--;
+            As.SetByte(countChild, (pParent + 1)); //写入新的子数量
             return length;
         }
         else if (mode == 254){
