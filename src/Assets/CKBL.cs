@@ -1820,6 +1820,7 @@ public sealed class CKBL : IDisposable {
         }
         C.p = pos;
     }
+    #endregion
     #region 改写属性
     //改写k，要求长度不变
     public void RewriteCk(long pos, object k){
@@ -1905,7 +1906,6 @@ public sealed class CKBL : IDisposable {
             throw new Exception("E48");
         }
     }
-    #endregion
     //改写属性l
     public void RewriteCl(long pos, object l){
         if (l == null){
