@@ -544,11 +544,11 @@ public sealed class ACL
     if ((++i)==GroupCount) break;
     
     // 2
-    if ( (b&0x0c) == 00000 )
+    if ( (b&0x0c) == 0x00 )
     {lstGroup.Add(baId[n++]);}
-    else if ( (b&0x0c) ==00004)
+    else if ( (b&0x0c) ==0x04)
     {lstGroup.Add(BitConverter.ToUInt32 (new byte[]{baId[n++],baId[n++],0,0,},0));}
-    else if ( (b&0x0c) ==00008)
+    else if ( (b&0x0c) ==0x08)
     {lstGroup.Add(BitConverter.ToUInt32 (new byte[]{baId[n++],baId[n++],baId[n++],0,},0));}
     else {lstGroup.Add(BitConverter.ToUInt32 (new byte[]{0xff,0xff,0xff,baId[n++],},0));}
     if ((++i)==GroupCount) break;
@@ -782,11 +782,11 @@ public sealed class ACL
     if ((++i)==GroupCount) break;
     
     // 2
-    if ( (b&0x0c) == 00000 )
+    if ( (b&0x0c) == 0x00 )
     {lstGroup.Add(BitConverter.ToSingle (ACL.Reverse(new byte[]{baVector[n++],0,0,0,}),0));}
-    else if ( (b&0x0c) ==00004)
+    else if ( (b&0x0c) ==0x04)
     {lstGroup.Add(BitConverter.ToSingle (ACL.Reverse(new byte[]{baVector[n++],baVector[n++],0,0,}),0));}
-    else if ( (b&0x0c) ==00008)
+    else if ( (b&0x0c) ==0x08)
     {lstGroup.Add(BitConverter.ToSingle (ACL.Reverse(new byte[]{baVector[n++],baVector[n++],baVector[n++],0,}),0));}
     else {lstGroup.Add(BitConverter.ToSingle (ACL.Reverse(new byte[]{baVector[n++],baVector[n++],baVector[n++],baVector[n++],}),0));}
     if ((++i)==GroupCount) break;
