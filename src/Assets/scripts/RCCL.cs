@@ -305,12 +305,12 @@ public sealed class RCCL : IDisposable
 	private void _AddTheme (string theme, string note)
 	{
 		if (ckbRCC.GetPosByTextType (0, theme, "T") == -1) {
-			ACL LstAttr = new ACL ();
-			LstAttr.text = theme;
-			LstAttr.t = "T";
-			LstAttr.n = note;
-			LstAttr.b = new CKBL (new ACL{ b = new byte[1] { 0 } }, modeAssociate).ToCKB ();
-			ckbRCC.Add (LstAttr, 0);
+			ACL attr = new ACL ();
+			attr.text = theme;
+			attr.t = "T";
+			attr.n = note;
+			attr.b = new CKBL (new ACL{ b = new byte[1] { 0 } }, modeAssociate).ToCKB ();
+			ckbRCC.Add (attr, 0);
 		}
 	}
 
